@@ -1,0 +1,11 @@
+using System;
+
+namespace QuickDeployment
+{
+    public class RegistryException : ApplicationException
+    {
+        public RegistryException(string msg) : base(msg)
+        {
+        }
+    }
+}
