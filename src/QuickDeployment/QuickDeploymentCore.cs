@@ -260,8 +260,7 @@ namespace QuickDeployment
                 }
                 else
                 {
-                    var sps = directory.Split('\\');
-                    dl.ProductDirectory = sps.Last();
+                    dl.ProductDirectory = Path.GetFileName(directory);
                     if (dl.ProductDirectory == DLLDIR)
                     {
                         dl.ProductDirectory = string.Empty;
@@ -269,7 +268,7 @@ namespace QuickDeployment
                 }
                 foreach (var file in files)
                 {
-                    var dll = new DllEx() { FileName = file.Split('\\').Last(), Location = directory };
+                    var dll = new DllEx() { FileName = Path.GetFileName(file), Location = directory };
                     dl.DllList.Add(dll);
                 }
                 lst.Add(dl);
