@@ -517,7 +517,10 @@ namespace QuickDeployment
 
         public string md5_hash(string path)
         {
-            return String.Empty;
+            using (var stream = File.OpenRead(path))
+            {
+                return BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", String.Empty);
+            }
         }
     }
 
