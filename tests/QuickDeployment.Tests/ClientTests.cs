@@ -10,9 +10,21 @@ namespace QuickDeployment.Tests
     /// </summary>
     public class ClientTests
     {
-        private static List<string> Rows(List<LogInfo> logs)
+        private readonly List<LogInfo> _logs = new List<LogInfo>();
+
+        /// <summary>
+        /// 画面と同じように LogEventHandler で一覧の行を集めるコア
+        /// </summary>
+        private QuickDeploymentCore NewCore()
         {
-            return logs.Select(l => l.DllName + " " + l.UpdateResult + " " + l.Message).OrderBy(r => r).ToList();
+            var core = new QuickDeploymentCore();
+            core.LogEventHandler += _logs.Add;
+            return core;
+        }
+
+        private List<string> Rows()
+        {
+            return _logs.Select(l => l.DllName + " " + l.UpdateResult + " " + l.Message).OrderBy(r => r).ToList();
         }
 
         [Fact]
@@ -25,13 +37,11 @@ namespace QuickDeployment.Tests
                 File.Copy(TestEnvironment.ExeDll, installed);
                 env.Deploy("", "A.dll", TestEnvironment.TestDll);
                 env.Deploy("", "B.dll", TestEnvironment.TestDll);
-                var core = new QuickDeploymentCore();
-                var logs = new List<LogInfo>();
-                core.LogEventHandler += logs.Add;
+                var core = NewCore();
 
                 core.ReplaceDll(core.GetNewDllNameList());
 
-                Assert.Equal(new[] { "A.dll Replace ", "B.dll Add " }, Rows(logs));
+                Assert.Equal(new[] { "A.dll Replace ", "B.dll Add " }, Rows());
                 Assert.Equal(File.ReadAllBytes(TestEnvironment.TestDll), File.ReadAllBytes(installed));
                 Assert.Equal(File.ReadAllBytes(TestEnvironment.ExeDll), File.ReadAllBytes(installed + "_old"));
                 Assert.True(File.Exists(Path.Combine(client, "B.dll")));
@@ -51,13 +61,11 @@ namespace QuickDeployment.Tests
                 var installed = Path.Combine(env.Install(TestEnvironment.ClientKey, "Client"), "A.dll");
                 File.Copy(TestEnvironment.OtherVersionDll, installed);
                 env.Deploy("", "A.dll", TestEnvironment.TestDll);
-                var core = new QuickDeploymentCore();
-                var logs = new List<LogInfo>();
-                core.LogEventHandler += logs.Add;
+                var core = NewCore();
 
                 core.ReplaceDll(core.GetNewDllNameList());
 
-                Assert.Equal(new[] { "A.dll Fail 更新対象DLLのバージョンが異なっているため、入れ替えることができません。" }, Rows(logs));
+                Assert.Equal(new[] { "A.dll Fail 更新対象DLLのバージョンが異なっているため、入れ替えることができません。" }, Rows());
                 Assert.Equal(File.ReadAllBytes(TestEnvironment.OtherVersionDll), File.ReadAllBytes(installed));
                 Assert.False(File.Exists(installed + "_old"));
             }
@@ -74,13 +82,11 @@ namespace QuickDeployment.Tests
                 File.Copy(TestEnvironment.ExeDll, installed + "_old");
                 env.Deploy("", "A.dll", TestEnvironment.TestDll);
                 env.Deploy("", "B.dll", TestEnvironment.TestDll);
-                var core = new QuickDeploymentCore();
-                var logs = new List<LogInfo>();
-                core.LogEventHandler += logs.Add;
+                var core = NewCore();
 
                 core.RestoreDll(core.GetNewDllNameList());
 
-                Assert.Equal(new[] { "A.dll Restore ", "B.dll Fail 元のファイルが存在しないため、復元が失敗しました。" }, Rows(logs));
+                Assert.Equal(new[] { "A.dll Restore ", "B.dll Fail 元のファイルが存在しないため、復元が失敗しました。" }, Rows());
                 Assert.Equal(File.ReadAllBytes(TestEnvironment.ExeDll), File.ReadAllBytes(installed));
                 Assert.False(File.Exists(installed + "_old"));
             }
