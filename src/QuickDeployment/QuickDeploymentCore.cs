@@ -374,11 +374,7 @@ namespace QuickDeployment
                     }
                     if (File.Exists(oldDll + "_old"))
                     {
-                        if (LogEventHandler != null)
-                        {
-                            LogEventHandler(logInfo);
-                        }
-                        continue;
+                        File.Delete(oldDll);
                     }
                     else
                     {
@@ -406,9 +402,7 @@ namespace QuickDeployment
             }
             else if (_Location == UpdateLocation.Server)
             {
-                var md5_1 = md5_hash(Path.Combine(d1.Location, d1.FileName));
-                var md5_2 = md5_hash(Path.Combine(d2.Location, d2.FileName));
-                return md5_1.Equals(md5_2);
+                return d1.FileVersion.Equals(d2.FileVersion);
             }
             return false;
         }

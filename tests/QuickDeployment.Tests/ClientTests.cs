@@ -46,9 +46,11 @@ namespace QuickDeployment.Tests
                 Assert.Equal(File.ReadAllBytes(TestEnvironment.ExeDll), File.ReadAllBytes(installed + "_old"));
                 Assert.True(File.Exists(Path.Combine(client, "B.dll")));
 
+                // 次の更新：新しいDLLが入り、最初の _old は残る
+                File.Copy(TestEnvironment.ExeDll, Path.Combine(env.DeploymentDir, "A.dll"), true);
                 core.ReplaceDll(core.GetNewDllNameList());
 
-                Assert.Equal(File.ReadAllBytes(TestEnvironment.TestDll), File.ReadAllBytes(installed));
+                Assert.Equal(File.ReadAllBytes(TestEnvironment.ExeDll), File.ReadAllBytes(installed));
                 Assert.Equal(File.ReadAllBytes(TestEnvironment.ExeDll), File.ReadAllBytes(installed + "_old"));
             }
         }

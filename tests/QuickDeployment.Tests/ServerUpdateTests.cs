@@ -17,7 +17,7 @@ namespace QuickDeployment.Tests
                 var server = env.Install(TestEnvironment.ServerKey, "Server");
                 var product = Directory.CreateDirectory(Path.Combine(server, "Product1")).FullName;
                 File.Copy(TestEnvironment.ExeDll, Path.Combine(server, "A.dll"));
-                env.Deploy("", "A.dll", TestEnvironment.ExeDll);
+                env.Deploy("", "A.dll", TestEnvironment.TestDll);
                 env.Deploy("Product1", "B.dll", TestEnvironment.TestDll);
                 var output = new StringWriter();
                 var console = Console.Out;
@@ -34,27 +34,27 @@ namespace QuickDeployment.Tests
                     Console.SetOut(console);
                 }
 
-                Assert.True(File.Exists(Path.Combine(server, "A.dll_old")));
-                Assert.Equal(File.ReadAllBytes(TestEnvironment.ExeDll), File.ReadAllBytes(Path.Combine(server, "A.dll")));
+                Assert.Equal(File.ReadAllBytes(TestEnvironment.ExeDll), File.ReadAllBytes(Path.Combine(server, "A.dll_old")));
+                Assert.Equal(File.ReadAllBytes(TestEnvironment.TestDll), File.ReadAllBytes(Path.Combine(server, "A.dll")));
                 Assert.Equal(File.ReadAllBytes(TestEnvironment.TestDll), File.ReadAllBytes(Path.Combine(product, "B.dll")));
                 Assert.Equal("LeyserCSWinService: Stopped" + Environment.NewLine + "LeyserCSWinService: Running" + Environment.NewLine, output.ToString());
             }
         }
 
         [Fact]
-        public void ServerRefusesADllWhoseContentsDiffer()
+        public void ServerRefusesAnotherVersion()
         {
             using (var env = new TestEnvironment("2"))
             {
                 var installed = Path.Combine(env.Install(TestEnvironment.ServerKey, "Server"), "A.dll");
-                File.Copy(TestEnvironment.ExeDll, installed);
+                File.Copy(TestEnvironment.OtherVersionDll, installed);
                 env.Deploy("", "A.dll", TestEnvironment.TestDll);
                 var core = new QuickDeploymentCore();
 
                 var ex = Assert.Throws<Exception>(() => core.ReplaceDll(core.GetNewDllNameList()));
 
                 Assert.Equal("更新対象DLLのバージョンが異なっているため、入れ替えることができません。", ex.Message);
-                Assert.Equal(File.ReadAllBytes(TestEnvironment.ExeDll), File.ReadAllBytes(installed));
+                Assert.Equal(File.ReadAllBytes(TestEnvironment.OtherVersionDll), File.ReadAllBytes(installed));
                 Assert.False(File.Exists(installed + "_old"));
             }
         }
