@@ -24,7 +24,7 @@ namespace QuickDeployment
             {
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
-                Application.Run(new frmDenpyoment());
+                Application.Run(new frmDeployment());
             }
         }
     }

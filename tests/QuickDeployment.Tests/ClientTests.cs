@@ -6,7 +6,7 @@ using Xunit;
 namespace QuickDeployment.Tests
 {
     /// <summary>
-    /// frmDenpyoment と同じようにコアを通す（LogEventHandler で一覧の行を集める）
+    /// frmDeployment と同じようにコアを通す（LogEventHandler で一覧の行を集める）
     /// </summary>
     public class ClientTests
     {

@@ -6,11 +6,11 @@ namespace QuickDeployment
     /// <summary>
     /// クライアント更新画面
     /// </summary>
-    public partial class frmDenpyoment : Form
+    public partial class frmDeployment : Form
     {
         private QuickDeploymentCore _core;
 
-        public frmDenpyoment()
+        public frmDeployment()
         {
             InitializeComponent();
             _core = new QuickDeploymentCore();
@@ -20,7 +20,7 @@ namespace QuickDeployment
         /// <summary>
         /// レーザーシステムのインストールを確認する
         /// </summary>
-        private void frmDenpyoment_Load(object sender, EventArgs e)
+        private void frmDeployment_Load(object sender, EventArgs e)
         {
             if (!_core.CheckLeyserInstalled())
             {

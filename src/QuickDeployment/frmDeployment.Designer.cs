@@ -1,6 +1,6 @@
 namespace QuickDeployment
 {
-    partial class frmDenpyoment
+    partial class frmDeployment
     {
         /// <summary>
         /// 必要なデザイナー変数です。
@@ -107,7 +107,7 @@ namespace QuickDeployment
             this.btnRestore.UseVisualStyleBackColor = true;
             this.btnRestore.Click += new System.EventHandler(this.btnRestore_Click);
             // 
-            // frmDenpyoment
+            // frmDeployment
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
@@ -115,10 +115,10 @@ namespace QuickDeployment
             this.Controls.Add(this.btnRestore);
             this.Controls.Add(this.btnUpdate);
             this.Controls.Add(this.dgvLog);
-            this.Name = "frmDenpyoment";
+            this.Name = "frmDeployment";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "レーザーシステム更新";
-            this.Load += new System.EventHandler(this.frmDenpyoment_Load);
+            this.Load += new System.EventHandler(this.frmDeployment_Load);
             ((System.ComponentModel.ISupportInitialize)(this.dgvLog)).EndInit();
             this.ResumeLayout(false);
 
