@@ -19,7 +19,7 @@ namespace QuickDeployment
         public event Action<LogInfo> LogEventHandler;
         private UpdateLocation _Location;
         private const string DLLDIR = "Deployment";
-        private const string _AspClinetRegistryKeyName = @"SOFTWARE\GrapeCity\LeySer Services 8.5(ASP)\Client";
+        private const string _AspClientRegistryKeyName = @"SOFTWARE\GrapeCity\LeySer Services 8.5(ASP)\Client";
         private MD5 md5 = MD5.Create();
         public QuickDeploymentCore()
         {
@@ -81,7 +81,7 @@ namespace QuickDeployment
                 if (string.IsNullOrEmpty(_leyserAppDir))
                 {
                     object key = null;
-                    var regKey = Registry.LocalMachine.OpenSubKey(_AspClinetRegistryKeyName);
+                    var regKey = Registry.LocalMachine.OpenSubKey(_AspClientRegistryKeyName);
                     if (regKey != null)
                     {
                         key = regKey.GetValue("Install_Dir");
@@ -118,7 +118,7 @@ namespace QuickDeployment
                 if (string.IsNullOrEmpty(_leyserAppDir))
                 {
                     object key = null;
-                    var regKey = Registry.LocalMachine.OpenSubKey(_AspClinetRegistryKeyName);
+                    var regKey = Registry.LocalMachine.OpenSubKey(_AspClientRegistryKeyName);
                     if (regKey != null)
                     {
                         key = regKey.GetValue("Install_Dir");
