@@ -17,7 +17,7 @@ namespace QuickDeployment
                 DialogResult ret = MessageBox.Show("サービスを再起動します。他のクライアントがログインしていないことを確かめて「OK」ボタンをクリックしてください。", "レーザーシステム更新", MessageBoxButtons.OKCancel, MessageBoxIcon.Information);
                 if (ret == DialogResult.OK)
                 {
-                    new QuickDeploymentCore().ServerUpdate();
+                    core.ServerUpdate();
                 }
             }
             else

@@ -180,8 +180,7 @@ namespace QuickDeployment
                     {
                         throw new RegistryException("このパソコンにレーザーシステムがインストールされていません。");
                     }
-                    var installDir = string.Empty;
-                    installDir = regKey.GetValue("Install_Dir").ToString();
+                    var installDir = regKey.GetValue("Install_Dir").ToString();
                     _leyserServerDir = Path.Combine(installDir, "Server");
                 }
                 return _leyserServerDir;
@@ -343,8 +342,7 @@ namespace QuickDeployment
         {
             if (!Directory.Exists(productPath))
             {
-                var ex = new ApplicationException("インストール先のフォルダが存在しません。");
-                throw ex;
+                throw new ApplicationException("インストール先のフォルダが存在しません。");
             }
             foreach (var item in list)
             {
@@ -433,14 +431,12 @@ namespace QuickDeployment
         {
             if (!Directory.Exists(productPath))
             {
-                var ex = new ApplicationException("インストール先のフォルダが存在しません。");
-                throw ex;
+                throw new ApplicationException("インストール先のフォルダが存在しません。");
             }
             foreach (var item in list)
             {
                 var logInfo = new LogInfo { DllName = item.FileName, FileVersion = item.FileVersion, };
                 var oldDll = Path.Combine(productPath, item.FileName);
-                var newDll = Path.Combine(item.Location, item.FileName);
 
                 if (File.Exists(oldDll + "_old"))
                 {
